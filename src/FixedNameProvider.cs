@@ -1,0 +1,7 @@
+internal class FixedNameProvider
+{
+	public string GetName()
+	{
+		return StringResources.ywm(11073);
+	}
+}

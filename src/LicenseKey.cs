@@ -1,0 +1,40 @@
+internal record LicenseKey(LicenseType Kind, string First, string Second)
+{
+    public static readonly LicenseKey Empty = new LicenseKey(LicenseType.Free, null, null);
+
+    public string First { get; } = First?.Trim();
+
+    public string Second { get; } = Second?.Trim();
+
+    public static LicenseKey Create(string first, string second)
+    {
+        return new LicenseKey(LicenseType.Paid, first, second);
+    }
+
+    public string Format()
+    {
+        if (Kind == LicenseType.Free)
+        {
+            return StringResources.Get(10297);
+        }
+        if (Kind == LicenseType.Paid && !string.IsNullOrEmpty(First) && !string.IsNullOrEmpty(Second))
+        {
+            return First + StringResources.Get(10327) + Second;
+        }
+        return string.Empty;
+    }
+
+    public static LicenseKey Parse(string value)
+    {
+        if (string.IsNullOrWhiteSpace(value))
+        {
+            return null;
+        }
+        if (value == StringResources.Get(10345))
+        {
+            return new LicenseKey(LicenseType.Free, null, null);
+        }
+        string[] parts = value.Split(StringResources.Get(10363), System.StringSplitOptions.None);
+        return new LicenseKey(LicenseType.Paid, parts[0], parts[1]);
+    }
+}

@@ -1,0 +1,1 @@
+internal record ReportFilter(bool Enabled, System.DateOnly? StartDate, int? Limit, string Label);
