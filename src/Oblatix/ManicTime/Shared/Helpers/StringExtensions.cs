@@ -1,0 +1,7 @@
+namespace Oblatix.ManicTime.Shared.Helpers;
+
+public static class StringExtensions
+{
+	public static bool EqualsIgnoringCase(this string? value, string? other) =>
+		string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
+}

@@ -1,0 +1,57 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+
+namespace Oblatix.ManicTime.Shared;
+
+/// <summary>
+/// Keeps the records of one database in one JSON file of the data directory.
+/// </summary>
+public class JsonFileStore<T> where T : new()
+{
+	public static readonly JsonSerializerSettings SerializerSettings = new()
+	{
+		ContractResolver = new CamelCasePropertyNamesContractResolver(),
+		Formatting = Formatting.Indented,
+		NullValueHandling = NullValueHandling.Ignore
+	};
+
+	private readonly string _path;
+	private readonly SemaphoreSlim _lock = new(1, 1);
+
+	public JsonFileStore(string dataDir, string fileName)
+	{
+		_path = Path.Combine(dataDir, fileName);
+	}
+
+	public T Read()
+	{
+		return File.Exists(_path)
+			? JsonConvert.DeserializeObject<T>(File.ReadAllText(_path), SerializerSettings) ?? new T()
+			: new T();
+	}
+
+	/// <summary>
+	/// Reads the file, changes its records and writes them back, one change at a time.
+	/// </summary>
+	public async Task<TResult> UpdateAsync<TResult>(Func<T, TResult> update, CancellationToken cancellationToken)
+	{
+		await _lock.WaitAsync(cancellationToken).ConfigureAwait(false);
+		try
+		{
+			var data = Read();
+			var result = update(data);
+			Write(data);
+			return result;
+		}
+		finally
+		{
+			_lock.Release();
+		}
+	}
+
+	private void Write(T data)
+	{
+		Directory.CreateDirectory(Path.GetDirectoryName(_path)!);
+		File.WriteAllText(_path, JsonConvert.SerializeObject(data, SerializerSettings));
+	}
+}

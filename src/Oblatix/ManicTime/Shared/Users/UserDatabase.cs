@@ -1,0 +1,57 @@
+using Oblatix.ManicTime.Shared.AppSettings;
+
+namespace Oblatix.ManicTime.Shared.Users;
+
+public record UserDatabaseQuery
+{
+	public static readonly UserDatabaseQuery All = new();
+
+	public bool IncludeArchived { get; init; } = true;
+
+	public bool IncludeMarkedAsDeleted { get; init; }
+
+	public int[]? UserIds { get; init; }
+
+	public (string UserType, string UserKey)? UserTypeAndKey { get; init; }
+
+	public UserDatabaseQuery WithUserIds(params int[] userIds) => this with { UserIds = userIds };
+
+	public UserDatabaseQuery WithUserTypeAndKey(string userType, string userKey) => this with { UserTypeAndKey = (userType, userKey) };
+
+	public bool Matches(ServerUser user) =>
+		(IncludeArchived || !user.Archived)
+		&& (IncludeMarkedAsDeleted || !user.Deleted)
+		&& (UserIds == null || UserIds.Contains(user.UserId))
+		&& (UserTypeAndKey == null || (user.UserType == UserTypeAndKey.Value.UserType && user.UserKey == UserTypeAndKey.Value.UserKey));
+}
+
+public interface IUserDatabase
+{
+	Task<ServerUser[]> GetAsync(UserDatabaseQuery query, CancellationToken cancellationToken);
+
+	Task<ServerUser> SaveAsync(ServerUser user, CancellationToken cancellationToken);
+}
+
+/// <summary>
+/// The user store: DataDir/users.json, an array of <see cref="ServerUser"/>.
+/// </summary>
+public class UserDatabase(GlobalAppSettings appSettings) : IUserDatabase
+{
+	private readonly JsonFileStore<List<ServerUser>> store = new(appSettings.GetSnapshot().DataDir(), "users.json");
+
+	public Task<ServerUser[]> GetAsync(UserDatabaseQuery query, CancellationToken cancellationToken) =>
+		Task.FromResult(store.Read().Where(query.Matches).ToArray());
+
+	/// <summary>
+	/// Adds the user (a new id when it has none) or replaces the stored one with the same id.
+	/// </summary>
+	public Task<ServerUser> SaveAsync(ServerUser user, CancellationToken cancellationToken) =>
+		store.UpdateAsync(users =>
+		{
+			if (user.UserId <= 0)
+				user = user with { UserId = users.Select(a => a.UserId).DefaultIfEmpty().Max() + 1 };
+			users.RemoveAll(a => a.UserId == user.UserId);
+			users.Add(user);
+			return user;
+		}, cancellationToken);
+}
