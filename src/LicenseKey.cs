@@ -15,11 +15,11 @@ internal record LicenseKey(LicenseType Kind, string First, string Second)
     {
         if (Kind == LicenseType.Free)
         {
-            return StringResources.Get(10297);
+            return StringResources.ywm(10297);
         }
         if (Kind == LicenseType.Paid && !string.IsNullOrEmpty(First) && !string.IsNullOrEmpty(Second))
         {
-            return First + StringResources.Get(10327) + Second;
+            return First + StringResources.ywm(10327) + Second;
         }
         return string.Empty;
     }
@@ -30,11 +30,11 @@ internal record LicenseKey(LicenseType Kind, string First, string Second)
         {
             return null;
         }
-        if (value == StringResources.Get(10345))
+        if (value == StringResources.ywm(10345))
         {
             return new LicenseKey(LicenseType.Free, null, null);
         }
-        string[] parts = value.Split(StringResources.Get(10363), System.StringSplitOptions.None);
+        string[] parts = value.Split(StringResources.ywm(10363), System.StringSplitOptions.None);
         return new LicenseKey(LicenseType.Paid, parts[0], parts[1]);
     }
 }

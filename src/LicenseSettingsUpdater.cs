@@ -21,12 +21,12 @@ internal class LicenseSettingsUpdater
 
 	public async Task ApplyLicenseAsync(LicenseKey licenseKey, CancellationToken cancellationToken = default(CancellationToken))
 	{
-		if (licenseKey.Kind == LicenseStatus.Approved)
+		if (licenseKey.Kind == LicenseType.Paid)
 		{
 			ReportFilter validatedPolicy = _clientSettingsService.TryParseAndValidateLicense(licenseKey.First, licenseKey.Second);
 			if (validatedPolicy == null)
 			{
-				throw new InvalidOperationException($"License on the front-end was {LicenseStatus.Approved}, but policy validation failed.");
+				throw new InvalidOperationException($"License on the front-end was {LicenseType.Paid}, but policy validation failed.");
 			}
 		}
 

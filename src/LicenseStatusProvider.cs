@@ -32,4 +32,13 @@ internal class LicenseStatusProvider
         }
         return new LicenseStatus(licenseKey, details);
     }
+
+    /// <summary>
+    /// The current licence (key, quantity, name), or null without one.
+    /// </summary>
+    public LicenseKeyInfo RawLicense()
+    {
+        var status = GetStatus();
+        return status == null ? null : new LicenseKeyInfo(status.SourceData.Format(), status.FreeUpgradeInfo.Limit ?? 0, status.SourceData.First);
+    }
 }

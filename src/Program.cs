@@ -58,6 +58,7 @@ builder.Host.ConfigureContainer<ContainerBuilder>(container =>
 	container.RegisterInstance(new MultitenancySettings(appSettings.GetSnapshot().MultitenancyEnabled())).As<IMultitenancySettings>();
 	container.RegisterInstance(TimeProvider.System);
 	container.RegisterType<ClientContextAccessor>().As<IClientContextAccessor>().SingleInstance();
+	container.RegisterModule<SettingsServicesModule>();
 	container.RegisterModule<ManicTimeAuthenticationModule>();
 	container.RegisterActiveDirectory();
 	container.RegisterAssemblyTypes(typeof(Program).Assembly).AsClosedTypesOf(typeof(IRequestHandler<,>)).InstancePerLifetimeScope();

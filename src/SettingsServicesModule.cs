@@ -1,4 +1,5 @@
 using Autofac;
+using Oblatix.ManicTime.Server;
 
 public class SettingsServicesModule : Module
 {
@@ -6,5 +7,6 @@ public class SettingsServicesModule : Module
 	{
 		builder.RegisterType<LicenseStatusProvider>().SingleInstance();
 		builder.RegisterType<LicenseSettingsUpdater>().SingleInstance();
+		builder.RegisterType<ClientSettingsService>().SingleInstance();
 	}
 }

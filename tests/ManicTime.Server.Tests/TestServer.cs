@@ -1,6 +1,9 @@
 using System.Net.Http.Json;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using Oblatix.ManicTime.Server.Security;
+using Oblatix.ManicTime.Shared.Users;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -37,6 +40,20 @@ public sealed class TestServer(string? dataDir = null, params (string Key, strin
 		(await LoginAsync(client, username, password)).EnsureSuccessStatusCode();
 		return client;
 	}
+
+	/// <summary>
+	/// Stores a ManicTime user (not an administrator) with the given password.
+	/// </summary>
+	public Task<ServerUser> AddUserAsync(string username, string password = "Pass123", bool archived = false, string? lockSecret = null) =>
+		Services.GetRequiredService<IUserDatabase>().SaveAsync(new ServerUser
+		{
+			UserKey = username.ToLowerInvariant(),
+			Username = username,
+			Name = username,
+			Password = Services.GetRequiredService<PasswordHasher>().HashPassword(password),
+			Archived = archived,
+			LockSecret = lockSecret
+		}, CancellationToken.None);
 
 	public Task<HttpResponseMessage> RequestAsync(HttpClient client, string requestName, object request) =>
 		client.PostAsJsonAsync("ui-api/request/" + requestName, request);

@@ -36,7 +36,7 @@ namespace Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.License
             if (currentLicenseInfo == null)
                 return null;
 
-            if (currentLicenseInfo.SourceData.Kind == LicenseKeyKind.Trial)
+            if (currentLicenseInfo.SourceData.Kind == LicenseType.Free)
             {
                 return new LicenseViewModel { LicenseType = "trial", Quantity = currentLicenseInfo.FreeUpgradeInfo.Limit };
             }

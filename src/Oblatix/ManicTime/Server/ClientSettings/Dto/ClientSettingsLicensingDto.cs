@@ -1,0 +1,9 @@
+namespace Oblatix.ManicTime.Server.ClientSettings.Dto;
+
+public class ClientSettingsLicensingDto
+{
+	/// <summary>
+	/// The formatted licence key (<c>LicenseKey.Format</c>).
+	/// </summary>
+	public string? License { get; set; }
+}
