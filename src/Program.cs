@@ -9,10 +9,21 @@ using Oblatix.ManicTime.Server.ActiveDirectory;
 using Oblatix.ManicTime.Server.AppInsights;
 using Oblatix.ManicTime.Server.Authentication.ManicTime;
 using Oblatix.ManicTime.Server.Client;
+using Oblatix.ManicTime.Server.LeaveOfAbsence;
+using Oblatix.ManicTime.Server.LeaveOfAbsence.AllowedLeaves;
+using Oblatix.ManicTime.Server.Notifications;
+using Oblatix.ManicTime.Server.Plugins.TagCombinationsStore;
+using Oblatix.ManicTime.Server.Screenshots;
+using Oblatix.ManicTime.Server.Security;
+using Oblatix.ManicTime.Server.Stubs;
+using Oblatix.ManicTime.Server.Users;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Mediator;
 using Oblatix.ManicTime.Shared.Multitenancy;
 using Oblatix.ManicTime.Shared.StartupServices;
+using Oblatix.ManicTime.Shared.Teams;
+using Oblatix.ManicTime.Shared.Timelines;
+using Oblatix.ManicTime.Shared.Users;
 
 var builder = WebApplication.CreateBuilder(args);
 
@@ -59,6 +70,15 @@ builder.Host.ConfigureContainer<ContainerBuilder>(container =>
 	container.RegisterInstance(TimeProvider.System);
 	container.RegisterType<ClientContextAccessor>().As<IClientContextAccessor>().SingleInstance();
 	container.RegisterModule<SettingsServicesModule>();
+	container.RegisterType<UserService>().AsSelf().As<IUserService>().InstancePerLifetimeScope();
+	container.RegisterType<TokenGenerator>().SingleInstance();
+	container.RegisterType<UserContextScopeFactory>().As<IUserContextScopeFactory>().SingleInstance();
+	container.RegisterType<JsonWindowsUserFinder>().As<IWindowsUserFinder>().SingleInstance();
+	container.RegisterType<TeamDatabase>().AsSelf().As<IObservable<TeamSaved>>().SingleInstance();
+	container.RegisterType<AssignmentUpdaterFactory>().SingleInstance();
+	container.RegisterType<TimelineService>().As<ITimelineService>().SingleInstance();
+	container.RegisterTypes(typeof(LeaveService), typeof(LeaveTypeDatabase), typeof(AnnualLeaveDatabase), typeof(NotificationService),
+		typeof(TagCombinationListDatabase), typeof(ScreenshotsDiagnosticsService)).SingleInstance();
 	container.RegisterModule<ManicTimeAuthenticationModule>();
 	container.RegisterActiveDirectory();
 	container.RegisterAssemblyTypes(typeof(Program).Assembly).AsClosedTypesOf(typeof(IRequestHandler<,>)).InstancePerLifetimeScope();

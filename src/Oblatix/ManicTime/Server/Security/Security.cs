@@ -63,7 +63,7 @@ public class HttpContextUserAccessor(IHttpContextAccessor httpContextAccessor, I
 		if (!int.TryParse(id, out var userId))
 			return null;
 		return userDatabase.GetAsync(UserDatabaseQuery.All.WithUserIds(userId), CancellationToken.None).GetAwaiter().GetResult()
-			.SingleOrDefault(a => !a.Archived && a.LockSecret == null);
+			.SingleOrDefault(a => !a.Archived && a.IsEnabled && a.LockSecret == null);
 	}
 }
 

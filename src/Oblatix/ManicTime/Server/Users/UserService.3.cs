@@ -2,9 +2,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Oblatix.ManicTime.Server.Logging;
-using Oblatix.ManicTime.Server.ProcessCommunication;
-using Oblatix.ManicTime.Shared.ProductivityAndCategories;
 using Oblatix.ManicTime.Shared.Profiling;
 using Oblatix.ManicTime.Shared.Users;
 using Microsoft.Extensions.Logging;
@@ -25,7 +22,7 @@ namespace Oblatix.ManicTime.Server.Users
                 throw new ArgumentException("CreateUser arguments are invalid or missing.");
             }
 
-            var userKey = SecretHasher.Hash(user.LockSecret);
+            var userKey = SecretHasher.Protect(user.LockSecret);
 
             var serverUser = ServerUser.CreateNew(
                 "ManicTime",
@@ -66,13 +63,13 @@ namespace Oblatix.ManicTime.Server.Users
             user = user.UserType switch
             {
                 "ManicTime" => user.Update(email, user.Name, email, null),
-                "Windows" => user.Update(user.Username, user.DisplayName, user.UserKey, email),
+                "Windows" => user.Update(user.Username, user.Name, user.UserKey, email),
                 _ => throw new UserNotFoundException()
             };
 
             if (user.Password != null)
             {
-                user = user.ResetPasswordHard(user.Password, SecretHasher.Hash(_tokenGenerator.Generate()), SecretHasher.Hash(_tokenGenerator.Generate()));
+                user = user.ResetPasswordHard(user.Password, SecretHasher.Protect(_tokenGenerator.Generate()), SecretHasher.Protect(_tokenGenerator.Generate()));
             }
 
             await _userDatabase.SaveAsync(user, CancellationToken.None).ConfigureAwait(false);
@@ -84,7 +81,7 @@ namespace Oblatix.ManicTime.Server.Users
             var authenticationType = _globalAppSettings.GetSnapshot().AuthenticationType();
             var isUserCountBelowLicenseLimit = await IsUserCountBelowLicenseLimitAsync(cancellationToken).ConfigureAwait(false);
             var builder = new UsersAllowedOperationsBuilder(new UserAllowedOperationsBuilder(authenticationType, currentUserId, isUserCountBelowLicenseLimit));
-            return builder.GetAllowedOperations(user).Contains(serverUserOperation);
+            return builder.Build(user).Contains(serverUserOperation);
         }
 
         public async Task<ServerUser?> DeactivateUserAsync(ServerUser serverUser, CancellationToken cancellationToken)

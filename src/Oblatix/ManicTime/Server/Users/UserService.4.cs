@@ -1,19 +1,10 @@
 using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.Licenses;
-using Oblatix.ManicTime.Shared.Logging;
 using Oblatix.ManicTime.Shared.Profiling;
 using Oblatix.ManicTime.Shared.Users;
-using Oblatix.ManicTime.Shared.Workplaces.Rules;
-using Oblatix.Tools.Results.Exceptions;
 using Microsoft.Extensions.Logging;
 
 namespace Oblatix.ManicTime.Server.Users;
-public partial class UserService (
-    ILogger<UserService> _logger,
-    IUserDatabase _userDatabase,
-    IGlobalAppSettings _globalAppSettings,
-    IWorkplaceRulesService _workplaceRulesService,
-    ILicenseDatabase _licenseDatabase)
+public partial class UserService
     : IUserService
 {
     public async Task<GetOrCreateUserResult> GetOrCreateUserAsync(IUserSource userSource, CancellationToken cancellationToken = default)

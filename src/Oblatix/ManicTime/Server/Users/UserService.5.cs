@@ -14,7 +14,7 @@ namespace Oblatix.ManicTime.Server.Users
         {
             var license = _licenseReader.RawLicense();
             var users = await _userDatabase.GetAsync(UserDatabaseQuery.All with { IncludeArchived = false }, cancellationToken).ConfigureAwait(false);
-            return users.Length < (license?.Licensee.MaxUsers ?? 1);
+            return users.Length < (license?.Quantity ?? 1);
         }
 
         public async Task<ServerUser?> LockUserAsync(IUserSource user, CancellationToken cancellationToken)
@@ -30,7 +30,7 @@ namespace Oblatix.ManicTime.Server.Users
             var lockedUser = users.SingleOrDefault();
             if (lockedUser != null)
             {
-                lockedUser = lockedUser.Lock(SecretHasher.Hash(u.LockSecret));
+                lockedUser = lockedUser.Lock(SecretHasher.Protect(u.LockSecret));
                 lockedUser = await _userDatabase.SaveAsync(lockedUser, cancellationToken).ConfigureAwait(false);
             }
 

@@ -51,7 +51,7 @@ namespace Oblatix.ManicTime.Server.Users
 					foreach (var user in users.Where(c => !Equals(c, activeUser)))
 					{
 						var newUsername = user.Username + "_old" + (index != 0 ? index.ToString() : "");
-						await _userDatabase.SaveAsync(user.Update(newUsername, user.DisplayName, user.UserKey, null), cancellationToken).ConfigureAwait(false);
+						await _userDatabase.SaveAsync(user.Update(newUsername, user.Name, user.UserKey, null), cancellationToken).ConfigureAwait(false);
 						ApplicationLog.WriteInfo("User with id " + user.UserId + " renamed from " + user.Username + " to " + newUsername + ".");
 					    index++;
 					}

@@ -27,7 +27,7 @@ namespace Oblatix.ManicTime.Server.Users
 		{
 			using var p = Profiler.Task("UserService.SetPrimaryTeamAsync");
 			
-			var u = (await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserId(userId), cancellationToken).ConfigureAwait(false)).SingleOrDefault();
+			var u = (await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserIds(userId), cancellationToken).ConfigureAwait(false)).SingleOrDefault();
 			if (u == null) return null;
 
 			u = u.SetPrimaryTeamId(primaryTeamId);
@@ -45,11 +45,11 @@ namespace Oblatix.ManicTime.Server.Users
 			var dbUser = (await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(loginModel.UserType, loginModel.UserKey), CancellationToken.None).ConfigureAwait(false)).SingleOrDefault();
 			if (dbUser?.LockSecret == null) return null;
 
-			if (SecretHasher.Decode(dbUser.LockSecret) != loginModel.LockSecret) return null;
+			if (SecretHasher.Unprotect(dbUser.LockSecret) != loginModel.LockSecret) return null;
 			
 			var hashedPassword = _passwordHasher.HashPassword(loginModel.Password);
-			var cookies = SecretHasher.Encode(loginModel.Token);
-			var cookieSecret = SecretHasher.Encode(loginModel.CookieSecret);
+			var cookies = SecretHasher.Protect(loginModel.Token);
+			var cookieSecret = SecretHasher.Protect(loginModel.CookieSecret);
 			
 			var savedUser = dbUser.Unlock(hashedPassword, cookies, cookieSecret);
 			return await _userDatabase.SaveAsync(savedUser, cancellationToken).ConfigureAwait(false);
@@ -60,7 +60,7 @@ namespace Oblatix.ManicTime.Server.Users
 			using var p = Profiler.Task("UserService.UpdateNamesFromActiveDirectory");
 
 			foreach (var user in users)
-				await UpdateUserDetailsFromActiveDirectoryAsync(user, cancellationToken).ConfigureAwait(false);
+				await UpdateUserDetailsFromActiveDirectoryAsync([user], cancellationToken).ConfigureAwait(false);
 		}
 	}
 }

@@ -25,7 +25,7 @@ public partial class UserService
       return null;
     }
 
-    var user = serverUser.ForgetPassword(SecretHasher.GetHash(manicTimeUser.PasswordResetSecret),
+    var user = serverUser.ForgetPassword(SecretHasher.Protect(manicTimeUser.PasswordResetSecret),
       manicTimeUser.PasswordResetDate.Value);
 
     return await _userDatabase.SaveAsync(user, cancellationToken).ConfigureAwait(false);

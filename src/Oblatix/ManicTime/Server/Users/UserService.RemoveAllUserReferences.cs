@@ -4,11 +4,21 @@ using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Helpers;
 using Oblatix.ManicTime.Shared.Multitenancy;
 using Oblatix.ManicTime.Shared.Timelines;
+using Oblatix.ManicTime.Shared.Users;
 
 namespace Oblatix.ManicTime.Server.Users;
 
 public partial class UserService
 {
+  /// <summary>
+  /// Removes what refers to the user: its custom work-time settings and its timelines.
+  /// </summary>
+  private async Task RemoveAllUserReferencesAsync(ServerUser user, CancellationToken cancellationToken)
+  {
+    await DeleteCustomWorkTimeSettings(user.UserId, cancellationToken).ConfigureAwait(false);
+    await DeleteTimelines(user.UserId, cancellationToken).ConfigureAwait(false);
+  }
+
   private async Task DeleteCustomWorkTimeSettings(int userId, CancellationToken cancellationToken = default)
   {
     var snapshot = _globalAppSettings.GetSnapshot(null, false);

@@ -8,10 +8,7 @@ using Oblatix.ManicTime.Server.Security.ServerRoles;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.AsyncHelpers;
-using Oblatix.ManicTime.Shared.Exceptions;
-using Oblatix.ManicTime.Shared.LeaveOfAbsence;
 using Oblatix.ManicTime.Shared.Multitenancy;
-using Oblatix.ManicTime.Shared.ProductivityAndCategories.Settings;
 using Oblatix.ManicTime.Shared.Teams;
 using Oblatix.ManicTime.Shared.Timelines;
 using Oblatix.ManicTime.Shared.Users;
@@ -91,22 +88,22 @@ public partial class UserService : IUserService
 
 	public async Task DeleteAsync(int userId, CancellationToken cancellationToken)
 	{
-		var user = await _userDatabase.GetAsync(userId, cancellationToken);
+		var user = await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserIds(userId), cancellationToken);
 
 		// Remove assignments used by the user.
 		await _assignmentUpdaterFactory.GetAssignmentUpdater<TeamMember>()!.DeleteForObjectsAsync(new[] { userId }, cancellationToken);
-		foreach (var installedSoftware in _licenseReader.GetInstalledSoftware())
-			await installedSoftware.DeleteUserAssignments(userId, cancellationToken);
 
 		await _userDatabase.DeleteAsync(userId, cancellationToken);
 	}
 
-	public async Task RemoveAllDeletedUserReferencesAsync(CancellationToken cancellationToken)
-	{
-		await _leaveService.RemoveReferencesToDeletedUsersAsync(cancellationToken);
-	}
-
 	private readonly AsyncLockWithKey _getOrCreateUserLock = new AsyncLockWithKey(true);
+
+	private async Task RemoveAdministratorRole(ServerUser user)
+	{
+		var adminRoles = await _serverRoleDatabase.GetAdministratorsRolesAsync(CancellationToken.None).ConfigureAwait(false);
+		if (user.Roles.Intersect(adminRoles).Any())
+			await _userDatabase.SaveAsync(user with { Roles = user.Roles.Except(adminRoles).ToArray() }, CancellationToken.None).ConfigureAwait(false);
+	}
 
 	[SupportedOSPlatform("windows")]
 	public async Task UpdateUserDetailsFromActiveDirectoryAsync(IEnumerable<ServerUser> users, CancellationToken cancellationToken)
@@ -155,18 +152,18 @@ public partial class UserService : IUserService
 				dateOfEmployment: null,
 				annualLeaveQuota: null);
 
-			await _userDatabase.UpdateAsync(updater, cancellationToken);
+			await _userDatabase.SaveAsync(updater, cancellationToken);
 		}
 	}
 
 	[SupportedOSPlatform("windows")]
 	public async Task RenameDuplicateUsernamesAsync(CancellationToken cancellationToken)
 	{
-		var users = await _userDatabase.GetAllUsedAsync(cancellationToken);
+		var users = await _userDatabase.GetAllUsersAsync(cancellationToken);
 		var duplicates = users.GroupBy(c => c.SourceName)
 			.Where(g => g.Count() > 1)
 			.SelectMany(c => c)
-			.OrderBy(c => c.Username).ThenBy(c => c.ID);
+			.OrderBy(c => c.Username).ThenBy(c => c.UserId);
 
 		foreach (var duplicate in duplicates)
 		{
@@ -175,111 +172,7 @@ public partial class UserService : IUserService
 
 			var updater = duplicate.With(username: user.Username);
 
-			await _userDatabase.UpdateAsync(updater, cancellationToken);
+			await _userDatabase.SaveAsync(updater, cancellationToken);
 		}
-	}
-
-	public async Task<ServerUser[]> GetOrCreateUsersAsync(IEnumerable<IUserSource> userSources, CancellationToken cancellationToken)
-	{
-		var results = ImmutableList.CreateBuilder<ServerUser>();
-		var userSourceArray = userSources.ToArray();
-		var duplicates = userSourceArray.GroupBy(c => c.Name)
-			.Where(g => g.Count() > 1)
-			.SelectMany(c => c)
-			.OrderBy(c => c.Name);
-
-		_logger.LogDebug("Users processing started");
-		// Create or update users one at a time, so duplicate usernames are not created.
-		foreach (var userSource in userSourceArray)
-		{
-			results.Add(await GetOrCreateUserAsync(userSource, cancellationToken));
-		}
-		_logger.LogDebug("Users sources imported");
-
-		await AddUsersToTeams(duplicates);
-		_logger.LogDebug("Users added to teams");
-
-		await RemoveSourcesFromDisabledUsers(duplicates);
-		_logger.LogDebug("RemoveSourcesFromDisabledUsers");
-
-		return results.ToArray();
-	}
-
-	public async Task<GetOrCreateUserResult> GetOrCreateUserAsync(IUserSource userSource, CancellationToken cancellationToken)
-	{
-		var createdNew = true;
-		var user = await _userDatabase.GetOrNullAsync(userSource.Name, hideDeletedUsers: false, cancellationToken);
-		if (user is not null)
-		{
-			var updater = user.With(
-				username: userSource.Name,
-				displayName: userSource.Name,
-				email: userSource.Email,
-				timeZone: null,
-				isEnabled: userSource.IsActive);
-			await UpdateUserIfChangedAsync(user, updater, cancellationToken);
-			createdNew = false;
-		}
-		else
-		{
-			var server = await GetDefaultServerAsync(cancellationToken);
-			user = new ServerUser(
-				id: -1,
-				guid: Guid.NewGuid(),
-				username: userSource.Name,
-				displayName: userSource.Name,
-				email: userSource.Email,
-				timeZone: await GetServerTimeZoneAsync(server.ID, cancellationToken),
-				isEnabled: userSource.IsActive,
-				sourceName: userSource.Name,
-				isBuiltIn: false,
-				jobTitle: null,
-				company: null,
-				department: null,
-				dateOfEmployment: null,
-				annualLeaveQuota: null);
-			user = await CreateUserAsync(user, cancellationToken);
-		}
-
-		var context = new GetOrCreateUserResult(user.Username, userSource.RoleMembershipState);
-		ApplyServerRoles(user, context);
-
-		if (createdNew && user.IsEnabled)
-			await EnableFreshlyCreatedUserAsync(user, cancellationToken);
-
-		user = await ApplyAccountRestrictionsAsync(user, cancellationToken);
-
-		return context;
-	}
-
-	public async Task<ServerUser> GetAsync(IUserSource userSource, CancellationToken cancellationToken)
-	{
-		var user = await _userDatabase.GetOrNullAsync(userSource.Name, hideDeletedUsers: false, cancellationToken);
-		if (user is null)
-		{
-			throw new ArgumentException($"The user with the source name {userSource.Name} was not found.");
-		}
-
-		return user;
-	}
-
-	public async Task<ServerUser> CreateUserAsync(IUserSource manicTimeUser, CancellationToken cancellationToken)
-	{
-		throw new NotSupportedException("This users database does not support user creation.");
-	}
-
-	public async Task<ServerUser> UnlockUserAsync(IUserSource user, CancellationToken cancellationToken)
-	{
-		throw new NotSupportedException("This users database does not support unlocking.");
-	}
-
-	public async Task<ServerUser> LockUserAsync(IUserSource user, CancellationToken cancellationToken)
-	{
-		throw new NotSupportedException("This users database does not support locking.");
-	}
-
-	public async Task<ServerUser> SetPrimaryTeamAsync(int userId, int? primaryTeamId, CancellationToken cancellationToken = default)
-	{
-		return await _userDatabase.SetPrimaryTeamAsync(userId, primaryTeamId, cancellationToken);
 	}
 }

@@ -41,4 +41,113 @@ public record ServerUser
 	/// The server roles of the user (<c>ServerRoleDatabase</c>).
 	/// </summary>
 	public string[] Roles { get; init; } = [];
+
+	/// <summary>
+	/// False once the user is deactivated.
+	/// </summary>
+	public bool IsEnabled { get; init; } = true;
+
+	/// <summary>
+	/// The protected sign-in token and cookie secret of the ManicTime clients (<c>SecretHasher</c>).
+	/// </summary>
+	public string? Token { get; init; }
+
+	public string? CookieSecret { get; init; }
+
+	/// <summary>
+	/// The protected secret of a pending password reset, and when it was asked for.
+	/// </summary>
+	public string? PasswordResetSecret { get; init; }
+
+	public DateTime? PasswordResetDate { get; init; }
+
+	public string? MailError { get; init; }
+
+	public int? PrimaryTeamId { get; init; }
+
+	/// <summary>
+	/// The directory name of a Windows user (DOMAIN\name).
+	/// </summary>
+	public string? SourceName { get; init; }
+
+	public string? TimeZone { get; init; }
+
+	public string? JobTitle { get; init; }
+
+	public string? Company { get; init; }
+
+	public string? Department { get; init; }
+
+	public DateOnly? DateOfEmployment { get; init; }
+
+	public decimal? AnnualLeaveQuota { get; init; }
+
+	/// <summary>
+	/// A new user. A ManicTime user is locked with the protected lock secret given as <paramref name="passwordNotes"/> until it unlocks.
+	/// </summary>
+	public static ServerUser CreateNew(string userSource, string userKey, string username, string name, string? email,
+		bool? mustChangePassword, string? passwordSalt, string? passwordHash, string? passwordNotes, PortalRoleInServer tabsOrder, string? publicKey) =>
+		new()
+		{
+			UserType = userSource,
+			UserKey = userKey,
+			Username = username,
+			Name = name,
+			Email = email,
+			Password = passwordHash,
+			LockSecret = passwordNotes
+		};
+
+	public ServerUser Update(string username, string name, string userKey, string? email) =>
+		this with { Username = username, Name = name, UserKey = userKey, Email = email ?? Email };
+
+	/// <summary>
+	/// A copy with the given values; a null leaves the value as it is.
+	/// </summary>
+	public ServerUser With(string? username = null, string? displayName = null, string? email = null, TimeZoneInfo? timeZone = null,
+		bool? isEnabled = null, string? jobTitle = null, string? company = null, string? department = null,
+		DateOnly? dateOfEmployment = null, decimal? annualLeaveQuota = null) =>
+		this with
+		{
+			Username = username ?? Username,
+			Name = displayName ?? Name,
+			Email = email ?? Email,
+			TimeZone = timeZone?.Id ?? TimeZone,
+			IsEnabled = isEnabled ?? IsEnabled,
+			JobTitle = jobTitle ?? JobTitle,
+			Company = company ?? Company,
+			Department = department ?? Department,
+			DateOfEmployment = dateOfEmployment ?? DateOfEmployment,
+			AnnualLeaveQuota = annualLeaveQuota ?? AnnualLeaveQuota
+		};
+
+	public ServerUser Archive() => this with { Archived = true };
+
+	public ServerUser Deactivate() => this with { IsEnabled = false };
+
+	public ServerUser Delete() => this with { Deleted = true };
+
+	public ServerUser Lock(string lockSecret) => this with { LockSecret = lockSecret };
+
+	public ServerUser Unlock(string password, string token, string cookieSecret) =>
+		this with { Password = password, Token = token, CookieSecret = cookieSecret, LockSecret = null };
+
+	public ServerUser ForgetPassword(string passwordResetSecret, DateTime passwordResetDate) =>
+		this with { PasswordResetSecret = passwordResetSecret, PasswordResetDate = passwordResetDate };
+
+	public ServerUser ResetPassword(string password, string token, string cookieSecret) =>
+		RemoveResetPassword() with { Password = password, Token = token, CookieSecret = cookieSecret };
+
+	public ServerUser ResetPasswordHard(string password, string token, string cookieSecret) => ResetPassword(password, token, cookieSecret);
+
+	public ServerUser RemoveResetPassword() => this with { PasswordResetSecret = null, PasswordResetDate = null };
+
+	public ServerUser SetMailError(string mailError) => this with { MailError = mailError };
+
+	public ServerUser SetPrimaryTeamId(int? primaryTeamId) => this with { PrimaryTeamId = primaryTeamId };
+}
+
+public enum PortalRoleInServer
+{
+	PortalUser
 }

@@ -1,3 +1,5 @@
+using Oblatix.ManicTime.Server.Security;
+using Oblatix.ManicTime.Server.Security.ServerRoles;
 using Oblatix.ManicTime.Shared.AppSettings;
 
 namespace Oblatix.ManicTime.Shared.Users;
@@ -30,6 +32,12 @@ public interface IUserDatabase
 	Task<ServerUser[]> GetAsync(UserDatabaseQuery query, CancellationToken cancellationToken);
 
 	Task<ServerUser> SaveAsync(ServerUser user, CancellationToken cancellationToken);
+
+	Task<ServerUser[]> GetAllUsersAsync(CancellationToken cancellationToken);
+
+	Task DeleteAsync(int userId, CancellationToken cancellationToken);
+
+	Task AddRolesToUsersAsync(AddServerUserRolesByIdRequest request, UserContext userContext, CancellationToken cancellationToken);
 }
 
 /// <summary>
@@ -53,5 +61,27 @@ public class UserDatabase(GlobalAppSettings appSettings) : IUserDatabase
 			users.RemoveAll(a => a.UserId == user.UserId);
 			users.Add(user);
 			return user;
+		}, cancellationToken);
+
+	public Task<ServerUser[]> GetAllUsersAsync(CancellationToken cancellationToken) => Task.FromResult(store.Read().ToArray());
+
+	/// <summary>
+	/// Removes the user's record.
+	/// </summary>
+	public Task DeleteAsync(int userId, CancellationToken cancellationToken) =>
+		store.UpdateAsync(users => users.RemoveAll(a => a.UserId == userId), cancellationToken);
+
+	/// <summary>
+	/// Adds the roles to the users of the request's directory name.
+	/// </summary>
+	public Task AddRolesToUsersAsync(AddServerUserRolesByIdRequest request, UserContext userContext, CancellationToken cancellationToken) =>
+		store.UpdateAsync(users =>
+		{
+			for (var i = 0; i < users.Count; i++)
+			{
+				if (users[i].SourceName != null && users[i].SourceName == request.SourceName)
+					users[i] = users[i] with { Roles = users[i].Roles.Union(request.RoleIds).ToArray() };
+			}
+			return users;
 		}, cancellationToken);
 }

@@ -23,7 +23,7 @@ public class LoginController(IUserDatabase userDatabase, PasswordHasher password
 				cancellationToken).ConfigureAwait(false))
 			.SingleOrDefault();
 
-		if (user == null || user.Archived || user.LockSecret != null || !passwordHasher.VerifyPassword(user.Password, model.Password ?? ""))
+		if (user == null || user.Archived || !user.IsEnabled || user.LockSecret != null || !passwordHasher.VerifyPassword(user.Password, model.Password ?? ""))
 			return Unauthorized();
 
 		var identity = new ClaimsIdentity(

@@ -1,0 +1,6 @@
+namespace Oblatix.ManicTime.Server.Plugins.TagCombinationsStore;
+
+/// <summary>
+/// A dependency of UserService that its kept code calls nothing on.
+/// </summary>
+public class TagCombinationListDatabase;
