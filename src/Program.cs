@@ -13,6 +13,7 @@ using Oblatix.ManicTime.Server.LeaveOfAbsence;
 using Oblatix.ManicTime.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.ManicTime.Server.Notifications;
 using Oblatix.ManicTime.Server.Plugins.TagCombinationsStore;
+using Oblatix.ManicTime.Server.PrimaryTeams;
 using Oblatix.ManicTime.Server.Screenshots;
 using Oblatix.ManicTime.Server.Security;
 using Oblatix.ManicTime.Server.Stubs;
@@ -81,6 +82,7 @@ builder.Host.ConfigureContainer<ContainerBuilder>(container =>
 		typeof(TagCombinationListDatabase), typeof(ScreenshotsDiagnosticsService)).SingleInstance();
 	container.RegisterModule<ManicTimeAuthenticationModule>();
 	container.RegisterActiveDirectory();
+	container.RegisterPrimaryTeams();
 	container.RegisterAssemblyTypes(typeof(Program).Assembly).AsClosedTypesOf(typeof(IRequestHandler<,>)).InstancePerLifetimeScope();
 	container.RegisterAssemblyTypes(typeof(Program).Assembly).AssignableTo<IStartupService>().As<IStartupService>().SingleInstance();
 });

@@ -1,7 +1,6 @@
 using Autofac;
 using Oblatix.ManicTime.Server.Security;
 using Oblatix.ManicTime.Server.Security.ServerRoles;
-using Oblatix.ManicTime.Shared.StartupServices;
 using Oblatix.ManicTime.Shared.Users;
 
 namespace Oblatix.ManicTime.Server.Authentication.ManicTime;
@@ -17,6 +16,5 @@ public class ManicTimeAuthenticationModule : Module
 		builder.RegisterType<ServerRoleDatabase>().SingleInstance();
 		builder.RegisterType<PasswordHasher>().SingleInstance();
 		builder.RegisterType<HttpContextUserAccessor>().As<IUserAccessor>().As<IAuthorizationTokenAccessor>().InstancePerLifetimeScope();
-		builder.RegisterType<FirstAdministratorStartupService>().As<IStartupService>().SingleInstance();
 	}
 }
