@@ -9,6 +9,9 @@ using Oblatix.ManicTime.Server.ActiveDirectory;
 using Oblatix.ManicTime.Server.AppInsights;
 using Oblatix.ManicTime.Server.Authentication.ManicTime;
 using Oblatix.ManicTime.Server.Client;
+using Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
+using Oblatix.ManicTime.Server.ServerTagging;
+using Oblatix.ManicTime.Shared.Timelines.Locking;
 using Oblatix.ManicTime.Server.LeaveOfAbsence;
 using Oblatix.ManicTime.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.ManicTime.Server.Notifications;
@@ -78,6 +81,8 @@ builder.Host.ConfigureContainer<ContainerBuilder>(container =>
 	container.RegisterType<TeamDatabase>().AsSelf().As<IObservable<TeamSaved>>().SingleInstance();
 	container.RegisterType<AssignmentUpdaterFactory>().SingleInstance();
 	container.RegisterType<TimelineService>().As<ITimelineService>().SingleInstance();
+	container.RegisterModule<MyTimelinesModule>();
+	container.RegisterTypes(typeof(TimelineLockService), typeof(ServerTagTimelineService), typeof(TagImportService)).SingleInstance();
 	container.RegisterTypes(typeof(LeaveService), typeof(LeaveTypeDatabase), typeof(AnnualLeaveDatabase), typeof(NotificationService),
 		typeof(TagCombinationListDatabase), typeof(ScreenshotsDiagnosticsService)).SingleInstance();
 	container.RegisterModule<ManicTimeAuthenticationModule>();
