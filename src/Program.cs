@@ -17,6 +17,7 @@ using Oblatix.ManicTime.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.ManicTime.Server.Notifications;
 using Oblatix.ManicTime.Server.Plugins.TagCombinationsStore;
 using Oblatix.ManicTime.Server.PrimaryTeams;
+using Oblatix.ManicTime.Server.Reporting.ReportQueries.Work.TeamReports;
 using Oblatix.ManicTime.Server.Screenshots;
 using Oblatix.ManicTime.Server.Security;
 using Oblatix.ManicTime.Server.Stubs;
@@ -82,6 +83,7 @@ builder.Host.ConfigureContainer<ContainerBuilder>(container =>
 	container.RegisterType<AssignmentUpdaterFactory>().SingleInstance();
 	container.RegisterType<TimelineService>().As<ITimelineService>().SingleInstance();
 	container.RegisterModule<MyTimelinesModule>();
+	container.RegisterTypes(typeof(TeamReportUsers), typeof(TeamWorkplaceReportReader)).SingleInstance();
 	container.RegisterTypes(typeof(TimelineLockService), typeof(ServerTagTimelineService), typeof(TagImportService)).SingleInstance();
 	container.RegisterTypes(typeof(LeaveService), typeof(LeaveTypeDatabase), typeof(AnnualLeaveDatabase), typeof(NotificationService),
 		typeof(TagCombinationListDatabase), typeof(ScreenshotsDiagnosticsService)).SingleInstance();

@@ -21,3 +21,8 @@ public static class CaseExtensions
 
 	public static string ToPascalCase(this string value) => value.Length == 0 ? value : char.ToUpperInvariant(value[0]) + value[1..];
 }
+
+public static class DateTimeExtensions
+{
+	public static DateOnly ToDateOnly(this DateTime value) => DateOnly.FromDateTime(value);
+}

@@ -25,6 +25,15 @@ public record Activity
 	public DateTime EndTime { get; init; }
 
 	public string? Name { get; init; }
+
+	/// <summary>
+	/// Computer usage: whether the computer was in use, and its local and external IP.
+	/// </summary>
+	public bool? IsActive { get; init; }
+
+	public string? LocalIp { get; init; }
+
+	public string? ExternalIp { get; init; }
 }
 
 /// <summary>

@@ -1,0 +1,3 @@
+namespace Oblatix.ManicTime.Server.UiHandlers.App.PrivateContent.Components.Reports.Dashboard;
+
+public record TeamDashboardPeriodWorkplaceModel(int OfficePct, int RemotePct);
