@@ -83,7 +83,7 @@ builder.Host.ConfigureContainer<ContainerBuilder>(container =>
 	container.RegisterType<AssignmentUpdaterFactory>().SingleInstance();
 	container.RegisterType<TimelineService>().As<ITimelineService>().SingleInstance();
 	container.RegisterModule<MyTimelinesModule>();
-	container.RegisterTypes(typeof(TeamReportUsers), typeof(TeamWorkplaceReportReader)).SingleInstance();
+	container.RegisterTypes(typeof(TeamReportUsers), typeof(TeamWorkplaceReportReader), typeof(TeamProductivityAndCategoriesReportReader)).SingleInstance();
 	container.RegisterTypes(typeof(TimelineLockService), typeof(ServerTagTimelineService), typeof(TagImportService)).SingleInstance();
 	container.RegisterTypes(typeof(LeaveService), typeof(LeaveTypeDatabase), typeof(AnnualLeaveDatabase), typeof(NotificationService),
 		typeof(TagCombinationListDatabase), typeof(ScreenshotsDiagnosticsService)).SingleInstance();

@@ -9,6 +9,7 @@ using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.AsyncHelpers;
 using Oblatix.ManicTime.Shared.Multitenancy;
+using Oblatix.ManicTime.Shared.ProductivityAndCategories.Settings;
 using Oblatix.ManicTime.Shared.Teams;
 using Oblatix.ManicTime.Shared.Timelines;
 using Oblatix.ManicTime.Shared.Users;
