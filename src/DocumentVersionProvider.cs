@@ -2,7 +2,7 @@ using System.Security.Cryptography;
 using System.Text;
 using Oblatix.ManicTime.Shared.DocumentDb;
 
-internal class DocumentVersionProvider
+internal class DocumentVersionProvider : Oblatix.ManicTime.Shared.StartupServices.IStartupService
 {
     private const string ApiKeyDocumentId = "ServerApiKey";
 
@@ -43,6 +43,19 @@ internal class DocumentVersionProvider
 
         return _apiKey;
     }
+
+    /// <summary>
+    /// Stores the first version of the ServerApiKey document on the first start, so that the key has its day.
+    /// </summary>
+    public async Task<Oblatix.ManicTime.Shared.StartupServices.StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
+    {
+        if (!await _documentDatabase.GetMetadataAsync(ApiKeyDocumentId, DocumentQuery.All, cancellationToken).AnyAsync(cancellationToken).ConfigureAwait(false))
+            await _documentDatabase.SaveVersionAsync(ApiKeyDocumentId, DateTime.UtcNow, cancellationToken).ConfigureAwait(false);
+
+        return Oblatix.ManicTime.Shared.StartupServices.StartupServiceStartResult.Success;
+    }
+
+    public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
 
     private string CreateApiKey(byte[] plainApiKey)
     {

@@ -17,6 +17,8 @@ using Oblatix.ManicTime.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.ManicTime.Server.Notifications;
 using Oblatix.ManicTime.Server.Plugins.TagCombinationsStore;
 using Oblatix.ManicTime.Server.PrimaryTeams;
+using Oblatix.ManicTime.Server.ProductivityAndCategories.AutomaticCategoryAssignment.WebCat.ApiKeyProvider;
+using Oblatix.ManicTime.Shared.DocumentDb;
 using Oblatix.ManicTime.Server.Reporting.ReportQueries.Work.TeamReports;
 using Oblatix.ManicTime.Server.Screenshots;
 using Oblatix.ManicTime.Server.Security;
@@ -83,6 +85,11 @@ builder.Host.ConfigureContainer<ContainerBuilder>(container =>
 	container.RegisterType<AssignmentUpdaterFactory>().SingleInstance();
 	container.RegisterType<TimelineService>().As<ITimelineService>().SingleInstance();
 	container.RegisterModule<MyTimelinesModule>();
+	container.RegisterType<DocumentDatabase>().SingleInstance();
+	if (appSettings.GetSnapshot().MultitenancyEnabled())
+		container.RegisterType<CloudWebCatApiKeyProvider>().As<IWebCatApiKeyProvider>().SingleInstance();
+	else
+		container.RegisterType<HashedWebCatApiKeyProvider>().As<IWebCatApiKeyProvider>().SingleInstance();
 	container.RegisterTypes(typeof(TeamReportUsers), typeof(TeamWorkplaceReportReader), typeof(TeamProductivityAndCategoriesReportReader)).SingleInstance();
 	container.RegisterTypes(typeof(TimelineLockService), typeof(ServerTagTimelineService), typeof(TagImportService)).SingleInstance();
 	container.RegisterTypes(typeof(LeaveService), typeof(LeaveTypeDatabase), typeof(AnnualLeaveDatabase), typeof(NotificationService),
@@ -91,7 +98,7 @@ builder.Host.ConfigureContainer<ContainerBuilder>(container =>
 	container.RegisterActiveDirectory();
 	container.RegisterPrimaryTeams();
 	container.RegisterAssemblyTypes(typeof(Program).Assembly).AsClosedTypesOf(typeof(IRequestHandler<,>)).InstancePerLifetimeScope();
-	container.RegisterAssemblyTypes(typeof(Program).Assembly).AssignableTo<IStartupService>().As<IStartupService>().SingleInstance();
+	container.RegisterAssemblyTypes(typeof(Program).Assembly).AssignableTo<IStartupService>().AsSelf().As<IStartupService>().SingleInstance();
 });
 
 app = builder.Build();
