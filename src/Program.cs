@@ -17,6 +17,7 @@ using Oblatix.ManicTime.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.ManicTime.Server.Notifications;
 using Oblatix.ManicTime.Server.Plugins.TagCombinationsStore;
 using Oblatix.ManicTime.Server.PrimaryTeams;
+using Oblatix.ManicTime.Server.Reporting.ReportQueries.GroupWork;
 using Oblatix.ManicTime.Server.ProductivityAndCategories.AutomaticCategoryAssignment.WebCat.ApiKeyProvider;
 using Oblatix.ManicTime.Shared.DocumentDb;
 using Oblatix.ManicTime.Server.Reporting.ReportQueries.Work.TeamReports;
@@ -90,7 +91,7 @@ builder.Host.ConfigureContainer<ContainerBuilder>(container =>
 		container.RegisterType<CloudWebCatApiKeyProvider>().As<IWebCatApiKeyProvider>().SingleInstance();
 	else
 		container.RegisterType<HashedWebCatApiKeyProvider>().As<IWebCatApiKeyProvider>().SingleInstance();
-	container.RegisterTypes(typeof(TeamReportUsers), typeof(TeamWorkplaceReportReader), typeof(TeamProductivityAndCategoriesReportReader)).SingleInstance();
+	container.RegisterTypes(typeof(TeamReportUsers), typeof(TeamWorkplaceReportReader), typeof(TeamProductivityAndCategoriesReportReader), typeof(AttendanceService)).SingleInstance();
 	container.RegisterTypes(typeof(TimelineLockService), typeof(ServerTagTimelineService), typeof(TagImportService)).SingleInstance();
 	container.RegisterTypes(typeof(LeaveService), typeof(LeaveTypeDatabase), typeof(AnnualLeaveDatabase), typeof(NotificationService),
 		typeof(TagCombinationListDatabase), typeof(ScreenshotsDiagnosticsService)).SingleInstance();

@@ -22,6 +22,12 @@ public static class WorkTimeSettingsExtensions
 	public static List<WorkTimeCustomWorkTime> GetWorkTimeCustomWorkTime(this GlobalAppSettingsUpdater updater) =>
 		updater.Get<List<WorkTimeCustomWorkTime>>(CustomWorkTimeKey) ?? [];
 
+	public static DayOfWeek[] GetWeekendDays(this IGlobalAppSettingsSnapshot snapshot) =>
+		snapshot.Get<DayOfWeek[]>("workTime.weekendDays") ?? [DayOfWeek.Saturday, DayOfWeek.Sunday];
+
+	public static DateOnly[] GetWorkFreeDays(this IGlobalAppSettingsSnapshot snapshot) =>
+		snapshot.Get<DateOnly[]>("workTime.workFreeDays") ?? [];
+
 	public static void SetWorkTimeCustomWorkTime(this GlobalAppSettingsUpdater updater, List<WorkTimeCustomWorkTime> customWorkTime) =>
 		updater.Set(CustomWorkTimeKey, customWorkTime);
 }

@@ -12,15 +12,19 @@ namespace Oblatix.ManicTime.Server.Reporting.ReportQueries.Work.TeamReports;
 /// </summary>
 public class TeamReportUsers(IUserDatabase userDatabase, TeamDatabase teamDatabase, ITimelineService timelineService)
 {
-	public async Task<Timeline[]> GetTimelinesAsync(int? teamId, int[] userIds, string schemaName, CancellationToken cancellationToken)
+	public async Task<ServerUser[]> GetUsersAsync(int? teamId, int[] userIds, CancellationToken cancellationToken)
 	{
 		var users = await userDatabase.GetAsync(UserDatabaseQuery.All with { IncludeArchived = false }, cancellationToken).ConfigureAwait(false);
 		var teamById = (await teamDatabase.GetTeamsAsync(cancellationToken).ConfigureAwait(false)).ToDictionary(a => a.TeamId);
 		var reported = teamId == null
 			? users
 			: users.GroupByPrimaryTeam(a => a, teamById).Where(a => a.Key.TeamId == teamId).SelectMany(a => a).ToArray();
-		var ids = reported.Select(a => a.UserId).Where(a => userIds.Length == 0 || userIds.Contains(a)).ToHashSet();
+		return reported.Where(a => userIds.Length == 0 || userIds.Contains(a.UserId)).ToArray();
+	}
 
+	public async Task<Timeline[]> GetTimelinesAsync(int? teamId, int[] userIds, string schemaName, CancellationToken cancellationToken)
+	{
+		var ids = (await GetUsersAsync(teamId, userIds, cancellationToken).ConfigureAwait(false)).Select(a => a.UserId).ToHashSet();
 		return (await timelineService.GetTimelinesAsync(cancellationToken).ConfigureAwait(false))
 			.Where(a => a.SchemaName == schemaName && ids.Contains(a.OwnerId))
 			.ToArray();
