@@ -1,5 +1,3 @@
-using Newtonsoft.Json;
-
 namespace Oblatix.ManicTime.Shared;
 
 /// <summary>
@@ -11,8 +9,3 @@ public class ArgumentValidationException(string message) : Exception(message);
 /// The operation can't be done in the current state (answered with 400).
 /// </summary>
 public class OperationValidationException(string message) : Exception(message);
-
-public static class JsonExtensions
-{
-	public static string ToJson(this object value) => JsonConvert.SerializeObject(value, JsonFileStore<object>.SerializerSettings);
-}

@@ -55,3 +55,8 @@ public class JsonFileStore<T> where T : new()
 		File.WriteAllText(_path, JsonConvert.SerializeObject(data, SerializerSettings));
 	}
 }
+
+public static class JsonExtensions
+{
+	public static string ToJson(this object value) => JsonConvert.SerializeObject(value, JsonFileStore<object>.SerializerSettings);
+}
