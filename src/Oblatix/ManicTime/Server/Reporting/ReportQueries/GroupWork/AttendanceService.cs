@@ -44,8 +44,8 @@ public class AttendanceService(
 		string? attendanceFilter, bool singleUserDetails, DateOnly today, bool includeArchivedUsers, int currentUserId, CancellationToken cancellationToken)
 	{
 		var ids = singleUserDetails ? [currentUserId] : (userIds ?? []).Select(int.Parse).ToArray();
-		var users = await teamReportUsers.GetUsersAsync(singleUserDetails ? null : teamId, ids, cancellationToken).ConfigureAwait(false);
-		var activities = (await teamReportUsers.GetTimelinesAsync(singleUserDetails ? null : teamId, ids, "ManicTime/ComputerUsage", cancellationToken).ConfigureAwait(false))
+		var users = await teamReportUsers.GetUsersAsync(singleUserDetails ? null : teamId, ids, cancellationToken, includeArchivedUsers).ConfigureAwait(false);
+		var activities = (await teamReportUsers.GetTimelinesAsync(singleUserDetails ? null : teamId, ids, "ManicTime/ComputerUsage", cancellationToken, includeArchivedUsers).ConfigureAwait(false))
 			.SelectMany(a => a.Activities.Where(b => b.IsActive == true).Select(b => (a.OwnerId, Activity: b)))
 			.ToArray();
 		var leaves = await leaveService.GetLeavesAsync(cancellationToken).ConfigureAwait(false);
@@ -83,7 +83,7 @@ public class AttendanceService(
 		var annualLeaveType = leaveTypes.Values.FirstOrDefault(a => a.IsAnnualLeave);
 		var annualLeaveRemaining = users.Length != 1 || users[0].AnnualLeaveQuota == null || annualLeaveType == null
 			? null
-			: AnnualLeaveRemaining(users[0].AnnualLeaveQuota!.Value, to.Year, leaves.Where(a => a.UserId == users[0].UserId && a.LeaveTypeId == annualLeaveType.LeaveTypeId), IsWorkDay);
+			: AnnualLeaveRemaining(users[0].AnnualLeaveQuota!.Value, today.Year, leaves.Where(a => a.UserId == users[0].UserId && a.LeaveTypeId == annualLeaveType.LeaveTypeId), IsWorkDay);
 
 		var legend = new AttendanceLegend(
 			items.Where(a => a.LeaveType != null && IsWorkDay(a.Day)).GroupBy(a => a.LeaveType!).Select(a => new AttendanceLeaveTypeTotalWorkDays(a.Key, a.Count())).ToArray(),

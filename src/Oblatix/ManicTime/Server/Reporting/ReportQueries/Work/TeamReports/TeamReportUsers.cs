@@ -12,9 +12,9 @@ namespace Oblatix.ManicTime.Server.Reporting.ReportQueries.Work.TeamReports;
 /// </summary>
 public class TeamReportUsers(IUserDatabase userDatabase, TeamDatabase teamDatabase, ITimelineService timelineService)
 {
-	public async Task<ServerUser[]> GetUsersAsync(int? teamId, int[] userIds, CancellationToken cancellationToken)
+	public async Task<ServerUser[]> GetUsersAsync(int? teamId, int[] userIds, CancellationToken cancellationToken, bool includeArchived = false)
 	{
-		var users = await userDatabase.GetAsync(UserDatabaseQuery.All with { IncludeArchived = false }, cancellationToken).ConfigureAwait(false);
+		var users = await userDatabase.GetAsync(UserDatabaseQuery.All with { IncludeArchived = includeArchived }, cancellationToken).ConfigureAwait(false);
 		var teamById = (await teamDatabase.GetTeamsAsync(cancellationToken).ConfigureAwait(false)).ToDictionary(a => a.TeamId);
 		var reported = teamId == null
 			? users
@@ -22,9 +22,9 @@ public class TeamReportUsers(IUserDatabase userDatabase, TeamDatabase teamDataba
 		return reported.Where(a => userIds.Length == 0 || userIds.Contains(a.UserId)).ToArray();
 	}
 
-	public async Task<Timeline[]> GetTimelinesAsync(int? teamId, int[] userIds, string schemaName, CancellationToken cancellationToken)
+	public async Task<Timeline[]> GetTimelinesAsync(int? teamId, int[] userIds, string schemaName, CancellationToken cancellationToken, bool includeArchived = false)
 	{
-		var ids = (await GetUsersAsync(teamId, userIds, cancellationToken).ConfigureAwait(false)).Select(a => a.UserId).ToHashSet();
+		var ids = (await GetUsersAsync(teamId, userIds, cancellationToken, includeArchived).ConfigureAwait(false)).Select(a => a.UserId).ToHashSet();
 		return (await timelineService.GetTimelinesAsync(cancellationToken).ConfigureAwait(false))
 			.Where(a => a.SchemaName == schemaName && ids.Contains(a.OwnerId))
 			.ToArray();
