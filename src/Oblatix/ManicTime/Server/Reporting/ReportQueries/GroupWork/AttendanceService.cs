@@ -45,7 +45,7 @@ public class AttendanceService(
 	{
 		var ids = singleUserDetails ? [currentUserId] : (userIds ?? []).Select(int.Parse).ToArray();
 		var users = await teamReportUsers.GetUsersAsync(singleUserDetails ? null : teamId, ids, cancellationToken, includeArchivedUsers).ConfigureAwait(false);
-		var activities = (await teamReportUsers.GetTimelinesAsync(singleUserDetails ? null : teamId, ids, "ManicTime/ComputerUsage", cancellationToken, includeArchivedUsers).ConfigureAwait(false))
+		var activities = (await teamReportUsers.GetTimelinesAsync(users, "ManicTime/ComputerUsage", cancellationToken).ConfigureAwait(false))
 			.SelectMany(a => a.Activities.Where(b => b.IsActive == true).Select(b => (a.OwnerId, Activity: b)))
 			.ToArray();
 		var leaves = await leaveService.GetLeavesAsync(cancellationToken).ConfigureAwait(false);

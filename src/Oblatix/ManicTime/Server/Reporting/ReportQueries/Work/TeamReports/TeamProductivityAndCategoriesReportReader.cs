@@ -61,9 +61,8 @@ public class TeamProductivityAndCategoriesReportReader(GlobalAppSettings appSett
 		double SecondsIn((string? Application, double Seconds)[] usage, string[]? applications) =>
 			usage.Where(a => applications?.Contains(a.Application, StringComparer.OrdinalIgnoreCase) == true).Sum(a => a.Seconds);
 
-		TeamDashboardProductivityAndCategoriesPeriodicalComparisonPeriod Period(Interval<DateOnly> period)
+		TeamDashboardProductivityAndCategoriesPeriodicalComparisonPeriod Period((string? Application, double Seconds)[] usage)
 		{
-			var usage = Usage(period);
 			var total = usage.Sum(a => a.Seconds);
 			return new(!settings.IsProductivityDefined || total == 0
 				? null
@@ -84,6 +83,6 @@ public class TeamProductivityAndCategoriesReportReader(GlobalAppSettings appSett
 				.ToArray();
 
 		return new TeamProductivityAndCategoriesReport(
-			new TeamProductivityAndCategoriesComparison(Period(currentPeriod), Period(previousPeriod)), top3Categories);
+			new TeamProductivityAndCategoriesComparison(Period(current), Period(Usage(previousPeriod))), top3Categories);
 	}
 }

@@ -22,9 +22,12 @@ public class TeamReportUsers(IUserDatabase userDatabase, TeamDatabase teamDataba
 		return reported.Where(a => userIds.Length == 0 || userIds.Contains(a.UserId)).ToArray();
 	}
 
-	public async Task<Timeline[]> GetTimelinesAsync(int? teamId, int[] userIds, string schemaName, CancellationToken cancellationToken, bool includeArchived = false)
+	public async Task<Timeline[]> GetTimelinesAsync(int? teamId, int[] userIds, string schemaName, CancellationToken cancellationToken) =>
+		await GetTimelinesAsync(await GetUsersAsync(teamId, userIds, cancellationToken).ConfigureAwait(false), schemaName, cancellationToken).ConfigureAwait(false);
+
+	public async Task<Timeline[]> GetTimelinesAsync(IEnumerable<ServerUser> users, string schemaName, CancellationToken cancellationToken)
 	{
-		var ids = (await GetUsersAsync(teamId, userIds, cancellationToken, includeArchived).ConfigureAwait(false)).Select(a => a.UserId).ToHashSet();
+		var ids = users.Select(a => a.UserId).ToHashSet();
 		return (await timelineService.GetTimelinesAsync(cancellationToken).ConfigureAwait(false))
 			.Where(a => a.SchemaName == schemaName && ids.Contains(a.OwnerId))
 			.ToArray();
