@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
 using Microsoft.Extensions.DependencyInjection;
+using Oblatix.ManicTime.Server.LeaveOfAbsence;
 using Oblatix.ManicTime.Server.Users;
 using Oblatix.ManicTime.Shared.Teams;
 using Oblatix.ManicTime.Shared.Timelines;
@@ -106,8 +107,9 @@ public class UserServiceTests
 		using var server = await TrialServerAsync();
 		var users = Users(server);
 		var user = await CreateUnlockedAsync(users, "u@example.com");
-		await users.ChangeUserEmailAsync(user.UserId, "new@example.com", CancellationToken.None);
+		await users.ChangeUserEmailAsync(user.UserId, "New@Example.COM", CancellationToken.None);
 		Assert.Equal(HttpStatusCode.OK, (await server.LoginAsync(server.CreateClient(), "new@example.com", "Pass123")).StatusCode);
+		Assert.Equal(HttpStatusCode.Unauthorized, (await server.LoginAsync(server.CreateClient(), "u@example.com", "Pass123")).StatusCode);
 
 		await Assert.ThrowsAsync<InvalidOperationException>(() => users.SetMailErrorAsync(user.UserId, "bounced", CancellationToken.None));
 		var invited = await users.CreateUserAsync(users.CreateUserSource("i@example.com", "I", lockSecret: "lock"), CancellationToken.None);
@@ -158,6 +160,7 @@ public class UserServiceTests
 		var dataDir = Directory.CreateTempSubdirectory("mts-").FullName;
 		File.WriteAllText(Path.Combine(dataDir, "settings.json"), """{"clientSettings": {"global": "{\"ClientSettingsLicensingDto\":{\"license\":\"trial\"}}"}, "workTime": {"customWorkTime": [{"userId": 2, "hours": 6}, {"userId": 3, "hours": 7}]}}""");
 		File.WriteAllText(Path.Combine(dataDir, "timelines.json"), """[{"timelineKey": "Userbase-2", "ownerId": 2}, {"timelineKey": "Userbase-3", "ownerId": 3}]""");
+		File.WriteAllText(Path.Combine(dataDir, "leaves.json"), """[{"userId": 2, "leaveTypeId": 1, "from": "2026-12-03", "to": "2026-12-05"}, {"userId": 1, "leaveTypeId": 1, "from": "2026-12-03", "to": "2026-12-03"}]""");
 		File.WriteAllText(Path.Combine(dataDir, "teams.json"), """[{"teamId": 1, "name": "T", "members": [{"userId": 2}, {"userId": 3}]}]""");
 		using var server = new TestServer(dataDir);
 		await server.SignedInClientAsync();
@@ -181,6 +184,7 @@ public class UserServiceTests
 		File.WriteAllText(Path.Combine(dataDir, "timelines.json"), """[{"timelineKey": "Userbase-2", "ownerId": 2}]""");
 		await users.RemoveAllDeletedUserReferencesAsync(CancellationToken.None);
 		Assert.Empty(await server.Services.GetRequiredService<ITimelineService>().GetTimelinesAsync(CancellationToken.None));
+		Assert.Equal([1], (await server.Services.GetRequiredService<LeaveService>().GetLeavesAsync(CancellationToken.None)).Select(a => a.UserId));
 
 		Assert.Equal(5, (await users.SetPrimaryTeamAsync(1, 5, CancellationToken.None)).PrimaryTeamId);
 	}
@@ -194,22 +198,25 @@ public class UserServiceTests
 			[{"userId": 1, "userType": "Windows", "userKey": "k1", "username": "jane", "sourceName": "D\\jane", "roles": ["Administrators"]},
 			 {"userId": 2, "userType": "Windows", "userKey": "k2", "username": "Jane", "sourceName": "D\\jane"},
 			 {"userId": 3, "userType": "Windows", "userKey": "k3", "username": "JANE", "sourceName": "D\\jane3"},
-			 {"userId": 4, "userType": "Windows", "userKey": "k4", "username": "bob", "sourceName": "D\\bob", "roles": ["Administrators"]}]
+			 {"userId": 4, "userType": "Windows", "userKey": "k4", "username": "bob", "sourceName": "D\\bob", "roles": ["Administrators"]},
+			 {"userId": 5, "userType": "Windows", "userKey": "k5", "username": "ann", "sourceName": "D\\ann"}]
 			""");
 		File.WriteAllText(Path.Combine(dataDir, "windows-users.json"), """
-			[{"sourceName": "D\\jane", "username": "jane", "userKey": "k2", "displayName": "Jane Doe", "email": "jane@d.com", "isEnabled": true, "administratorRight": "true", "title": "Developer #12", "company": " Acme "}]
+			[{"sourceName": "D\\jane", "username": "jane", "userKey": "k2", "displayName": "Jane Doe", "email": "jane@d.com", "isEnabled": true, "administratorRight": "true", "title": "Developer #12", "company": " Acme "},
+			 {"sourceName": "D\\ann", "username": "ann", "userKey": "k5", "displayName": "Ann Lee", "isEnabled": true, "administratorRight": "false", "title": "Tester"}]
 			""");
 		using var server = new TestServer(dataDir);
 		var users = Users(server);
 		var database = server.Services.GetRequiredService<IUserDatabase>();
 
 		await users.RenameDuplicateUsernames(CancellationToken.None);
-		Assert.Equal(["jane_old", "Jane", "JANE_old1", "bob"], (await database.GetAllUsersAsync(CancellationToken.None)).OrderBy(a => a.UserId).Select(a => a.Username));
+		Assert.Equal(["jane_old", "Jane", "JANE_old1", "bob", "ann"], (await database.GetAllUsersAsync(CancellationToken.None)).OrderBy(a => a.UserId).Select(a => a.Username));
 
-		await users.UpdateNamesFromActiveDirectoryAsync((await database.GetAllUsersAsync(CancellationToken.None)).Where(a => a.UserId != 3), CancellationToken.None);
+		await users.UpdateUserDetailsFromActiveDirectoryAsync((await database.GetAllUsersAsync(CancellationToken.None)).Where(a => a.UserId != 3), CancellationToken.None);
 		var updated = (await database.GetAllUsersAsync(CancellationToken.None)).OrderBy(a => a.UserId).ToArray();
 		Assert.Equal(("Jane Doe", "Developer", "Acme"), (updated[1].Name, updated[1].JobTitle, updated[1].Company));
 		Assert.Contains("Administrators", updated[1].Roles);
+		Assert.Equal(("Ann Lee", "Tester", 0), (updated[4].Name, updated[4].JobTitle, updated[4].Roles.Length));
 		Assert.Empty(updated[3].Roles);
 
 		await users.RenameDuplicateUsernamesAsync(CancellationToken.None);

@@ -45,6 +45,7 @@ namespace Oblatix.ManicTime.Server.Users
                 UserDatabaseQuery.All with { IncludeMarkedAsDeleted = true },
                 cancellationToken).ConfigureAwait(false);
 
+            await _leaveService.RemoveReferencesToDeletedUsersAsync(cancellationToken).ConfigureAwait(false);
             foreach (var user in users.Where(a => a.Deleted))
                 await RemoveAllUserReferencesAsync(user, cancellationToken).ConfigureAwait(false);
         }

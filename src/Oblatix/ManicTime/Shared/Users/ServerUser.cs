@@ -102,24 +102,24 @@ public record ServerUser
 		this with { Username = username, Name = name, UserKey = userKey, Email = email ?? Email };
 
 	/// <summary>
-	/// A copy with the given values; a null leaves the value as it is.
+	/// An updater of the stored user that sets the given values; a null leaves the value as it is.
 	/// </summary>
-	public ServerUser With(string? username = null, string? displayName = null, string? email = null, TimeZoneInfo? timeZone = null,
+	public ServerUserUpdater With(string? username = null, string? displayName = null, string? email = null, TimeZoneInfo? timeZone = null,
 		bool? isEnabled = null, string? jobTitle = null, string? company = null, string? department = null,
 		DateOnly? dateOfEmployment = null, decimal? annualLeaveQuota = null) =>
-		this with
+		new(UserId, user => user with
 		{
-			Username = username ?? Username,
-			Name = displayName ?? Name,
-			Email = email ?? Email,
-			TimeZone = timeZone?.Id ?? TimeZone,
-			IsEnabled = isEnabled ?? IsEnabled,
-			JobTitle = jobTitle ?? JobTitle,
-			Company = company ?? Company,
-			Department = department ?? Department,
-			DateOfEmployment = dateOfEmployment ?? DateOfEmployment,
-			AnnualLeaveQuota = annualLeaveQuota ?? AnnualLeaveQuota
-		};
+			Username = username ?? user.Username,
+			Name = displayName ?? user.Name,
+			Email = email ?? user.Email,
+			TimeZone = timeZone?.Id ?? user.TimeZone,
+			IsEnabled = isEnabled ?? user.IsEnabled,
+			JobTitle = jobTitle ?? user.JobTitle,
+			Company = company ?? user.Company,
+			Department = department ?? user.Department,
+			DateOfEmployment = dateOfEmployment ?? user.DateOfEmployment,
+			AnnualLeaveQuota = annualLeaveQuota ?? user.AnnualLeaveQuota
+		});
 
 	public ServerUser Archive() => this with { Archived = true };
 
@@ -146,6 +146,11 @@ public record ServerUser
 
 	public ServerUser SetPrimaryTeamId(int? primaryTeamId) => this with { PrimaryTeamId = primaryTeamId };
 }
+
+/// <summary>
+/// A change of the user with the id, applied to the stored user when saved (<c>IUserDatabase.SaveAsync</c>).
+/// </summary>
+public record ServerUserUpdater(int UserId, Func<ServerUser, ServerUser> Apply);
 
 public enum PortalRoleInServer
 {

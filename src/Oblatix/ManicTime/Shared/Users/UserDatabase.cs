@@ -24,7 +24,7 @@ public record UserDatabaseQuery
 		(IncludeArchived || !user.Archived)
 		&& (IncludeMarkedAsDeleted || !user.Deleted)
 		&& (UserIds == null || UserIds.Contains(user.UserId))
-		&& (UserTypeAndKey == null || (user.UserType == UserTypeAndKey.Value.UserType && user.UserKey == UserTypeAndKey.Value.UserKey));
+		&& (UserTypeAndKey == null || (user.UserType == UserTypeAndKey.Value.UserType && string.Equals(user.UserKey, UserTypeAndKey.Value.UserKey, StringComparison.OrdinalIgnoreCase)));
 }
 
 public interface IUserDatabase
@@ -32,6 +32,8 @@ public interface IUserDatabase
 	Task<ServerUser[]> GetAsync(UserDatabaseQuery query, CancellationToken cancellationToken);
 
 	Task<ServerUser> SaveAsync(ServerUser user, CancellationToken cancellationToken);
+
+	Task<ServerUser> SaveAsync(ServerUserUpdater updater, CancellationToken cancellationToken);
 
 	Task<ServerUser[]> GetAllUsersAsync(CancellationToken cancellationToken);
 
@@ -61,6 +63,16 @@ public class UserDatabase(GlobalAppSettings appSettings) : IUserDatabase
 			users.RemoveAll(a => a.UserId == user.UserId);
 			users.Add(user);
 			return user;
+		}, cancellationToken);
+
+	/// <summary>
+	/// Changes the values the updater names on the stored user and keeps the rest.
+	/// </summary>
+	public Task<ServerUser> SaveAsync(ServerUserUpdater updater, CancellationToken cancellationToken) =>
+		store.UpdateAsync(users =>
+		{
+			var index = users.FindIndex(a => a.UserId == updater.UserId);
+			return users[index] = updater.Apply(users[index]);
 		}, cancellationToken);
 
 	public Task<ServerUser[]> GetAllUsersAsync(CancellationToken cancellationToken) => Task.FromResult(store.Read().ToArray());
