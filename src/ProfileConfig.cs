@@ -236,7 +236,10 @@ internal class ProfileConfig
 		}
 		KeyHelper.xad(SigningKey, writer, StringResources.ywm(11786), full);
 		writer.WriteElementString(StringResources.ywm(11823), Convert.ToBase64String(PublicKey));
-		writer.WriteElementString(StringResources.ywm(11806), Convert.ToBase64String(PrivateKey));
+		if (full)
+		{
+			writer.WriteElementString(StringResources.ywm(11806), Convert.ToBase64String(PrivateKey));
+		}
 		writer.WriteElementString(StringResources.ywm(11839), Tier.ToString(CultureInfo.InvariantCulture));
 		if (IsActive)
 		{

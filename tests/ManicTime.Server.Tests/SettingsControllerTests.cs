@@ -58,6 +58,11 @@ public class SettingsControllerTests
 		Assert.Equal("ManicTimeTrackerSettings.json", download.Content.Headers.ContentDisposition?.FileName ?? download.Headers.GetValues("Content-Disposition").Single().Split('=')[1]);
 		var content = JObject.Parse(await download.Content.ReadAsStringAsync());
 		Assert.Equal(new JObject { ["server"] = new JObject { ["url"] = "http://localhost", ["password"] = "pw" }, ["_override"] = "forbid" }, content);
+
+		await server.AddUserAsync("user@example.com");
+		var user = await server.SignedInClientAsync("user@example.com", "Pass123");
+		Assert.Equal(HttpStatusCode.Forbidden, (await user.PostAsync("ui-api/setup", null)).StatusCode);
+		Assert.Equal(HttpStatusCode.Forbidden, (await user.GetAsync("ui-api/setup/checkUser?clientUsername=Admin@example.com")).StatusCode);
 	}
 
 	[Fact]

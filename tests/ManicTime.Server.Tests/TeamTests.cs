@@ -22,7 +22,14 @@ public class TeamTests
 		var client = await server.SignedInClientAsync();
 		var teams = server.Services.GetRequiredService<TeamDatabase>();
 
-		await teams.SaveAsync(new Team(2, "Second", [new TeamMember(1, null)]), CancellationToken.None);
+		var saving = Task.Run(async () =>
+		{
+			for (var i = 0; i < 200; i++)
+				await teams.SaveAsync(new Team(2, "Second", [new TeamMember(1, null)]), CancellationToken.None);
+		});
+		while (!saving.IsCompleted)
+			Assert.Equal(2, (await teams.GetTeamsAsync(CancellationToken.None)).Length);
+		await saving;
 		await Task.Delay(2000);
 		var response = JObject.Parse(await (await server.RequestAsync(client, "GetUserTeamsRequest", new { userId = 1 })).Content.ReadAsStringAsync());
 		Assert.Equal(["First", "Second"], response["teams"]!.Select(a => (string)a["name"]!));

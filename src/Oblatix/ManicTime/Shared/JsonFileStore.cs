@@ -23,7 +23,23 @@ public class JsonFileStore<T> where T : new()
 		_path = Path.Combine(dataDir, fileName);
 	}
 
+	/// <summary>
+	/// Reads the records, waiting for a change being written.
+	/// </summary>
 	public T Read()
+	{
+		_lock.Wait();
+		try
+		{
+			return ReadFile();
+		}
+		finally
+		{
+			_lock.Release();
+		}
+	}
+
+	private T ReadFile()
 	{
 		return File.Exists(_path)
 			? JsonConvert.DeserializeObject<T>(File.ReadAllText(_path), SerializerSettings) ?? new T()
@@ -38,7 +54,7 @@ public class JsonFileStore<T> where T : new()
 		await _lock.WaitAsync(cancellationToken).ConfigureAwait(false);
 		try
 		{
-			var data = Read();
+			var data = ReadFile();
 			var result = update(data);
 			Write(data);
 			return result;

@@ -129,7 +129,7 @@ public partial class UserService : IUserService
 			TimeZoneInfo? timeZone = null;
 			if (!string.IsNullOrEmpty(windowsUser.Value.TimeZoneIanaId))
 			{
-				timeZone = TimeZoneInfo.GetSystemTimeZones().FirstOrDefault(z => z.Id.Equals(windowsUser.Value.TimeZoneIanaId, StringComparison.OrdinalIgnoreCase));
+				timeZone = TimeZoneInfo.TryFindSystemTimeZoneById(windowsUser.Value.TimeZoneIanaId, out var ianaTimeZone) ? ianaTimeZone : null;
 			}
 			else if (!string.IsNullOrEmpty(windowsUser.Value.TimeZone))
 			{

@@ -29,7 +29,8 @@ public static class AnalyticsService
 			.SelectMany(a =>
 			{
 				var bounds = a.Split('-', StringSplitOptions.TrimEntries);
-				if (!bounds.All(b => int.TryParse(b, out var hour) && hour is >= 0 and <= 24) || bounds.Length > 2)
+				if (!bounds.All(b => int.TryParse(b, out var hour) && hour is >= 0 and <= 24) || bounds.Length > 2
+					|| bounds.Length == 2 && int.Parse(bounds[1]) < int.Parse(bounds[0]))
 					throw new ArgumentValidationException($"Not an hour or a range of hours: {a}");
 				var from = int.Parse(bounds[0]);
 				return bounds.Length == 1 ? [from] : Enumerable.Range(from, int.Parse(bounds[1]) - from);

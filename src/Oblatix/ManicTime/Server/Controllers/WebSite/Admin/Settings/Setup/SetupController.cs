@@ -53,6 +53,8 @@ namespace Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.Setup
             string clientUsername, string clientPassword,
             bool updateClientPassword, CancellationToken cancellationToken)
         {
+            this._authorizationTokenAccessor.Token.AssertAuthorized(Operation.CreateSetup);
+
             try
             {
                 if (string.IsNullOrEmpty(clientUsername)) return ClientValidStatus.Invalid;
@@ -105,6 +107,8 @@ namespace Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.Setup
         [Route("")]
         public object Post(CancellationToken cancellationToken)
         {
+            this._authorizationTokenAccessor.Token.AssertAuthorized(Operation.CreateSetup);
+
             Response.ContentType = MediaTypes.ApplicationJson;
             Response.Headers.Append("Content-Disposition", "attachment; filename=ManicTimeTrackerSettings.json");
 
