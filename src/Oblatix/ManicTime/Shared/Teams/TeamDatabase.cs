@@ -47,7 +47,11 @@ public class TeamDatabase(GlobalAppSettings appSettings) : IObservable<TeamSaved
 		foreach (var team in await GetTeamsAsync(cancellationToken).ConfigureAwait(false))
 		{
 			if (team.Members.Any(a => objectIds.Contains(a.UserId)))
-				await SaveAsync(team with { Members = team.Members.Where(a => !objectIds.Contains(a.UserId)).ToArray() }, cancellationToken).ConfigureAwait(false);
+				_saved.OnNext(new TeamSaved(await _store.UpdateAsync(teams =>
+				{
+					var index = teams.FindIndex(a => a.TeamId == team.TeamId);
+					return teams[index] = teams[index] with { Members = teams[index].Members.Where(a => !objectIds.Contains(a.UserId)).ToArray() };
+				}, cancellationToken).ConfigureAwait(false)));
 		}
 	}
 
