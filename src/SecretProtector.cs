@@ -21,7 +21,7 @@ internal static class SecretProtector
 	public static byte[] Encrypt(XElement element)
 	{
 		if (_keyProvider is null || _ivProvider is null)
-			throw new InvalidOperationException("EncryptedXmlHelper has not been initialized. Call SetProviders/SetDevProviders first.");
+			throw new InvalidOperationException("SecretProtector has not been initialized. Call SetKey/SetIv first.");
 
 		using var aes = Aes.Create();
 		using var encryptor = aes.CreateEncryptor(_keyProvider(), _ivProvider());
@@ -39,7 +39,7 @@ internal static class SecretProtector
 	public static XElement Decrypt(byte[] data)
 	{
 		if (_keyProvider is null || _ivProvider is null)
-			throw new InvalidOperationException("EncryptedXmlHelper has not been initialized. Call SetProviders/SetDevProviders first.");
+			throw new InvalidOperationException("SecretProtector has not been initialized. Call SetKey/SetIv first.");
 
 		using var aes = Aes.Create();
 		using var decryptor = aes.CreateDecryptor(_keyProvider(), _ivProvider());
