@@ -54,17 +54,17 @@ public static class LegacyEntityTextDataHelper
     public static string GetTextDataFromActivity(
         string schemaName,
         string entityTypeName,
-        int? relactedActivityId,
+        int? relatedActivityId,
         string activityNotes,
-        ExpandoObject other) => GetTextData(schemaName, entityTypeName, relactedActivityId, activityNotes, other);
+        ExpandoObject other) => GetTextData(schemaName, entityTypeName, relatedActivityId, activityNotes, other);
 
     public static string GetTextDataFromGroup(string schemaName, string entityTypeName, ExpandoObject other) =>
         GetTextData(schemaName, entityTypeName, null, null, other);
 
-    private static string GetTextData(string schemaName, string entityTypeName, int? relactedActivityId,
+    private static string GetTextData(string schemaName, string entityTypeName, int? relatedActivityId,
         string activityNotes, ExpandoObject other)
     {
-        if ((other == null || !other.Any()) && !relactedActivityId.HasValue && activityNotes == null)
+        if ((other == null || !other.Any()) && !relatedActivityId.HasValue && activityNotes == null)
         {
             return null;
         }
@@ -76,11 +76,11 @@ public static class LegacyEntityTextDataHelper
 
         IEnumerable<KeyValuePair<string, object>> values = other ?? Enumerable.Empty<KeyValuePair<string, object>>();
 
-        if (relactedActivityId.HasValue)
+        if (relatedActivityId.HasValue)
         {
             values = values.Append(new KeyValuePair<string, object>(
                 nameof(ActivityChangeMetadata.RelatedActivityId),
-                relactedActivityId.Value));
+                relatedActivityId.Value));
         }
 
         if (activityNotes != null)

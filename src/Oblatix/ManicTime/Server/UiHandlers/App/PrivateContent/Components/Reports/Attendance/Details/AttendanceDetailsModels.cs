@@ -10,13 +10,13 @@ public record AttendanceDetailsReportHeaderModel(DateOnly From, DateOnly To, str
 
 public record AttendanceLeaveTypeModel(int LeaveTypeId, string Name, string? Color)
 {
-	public static AttendanceLeaveTypeModel CreteFromModel(LeaveType type) => new(type.LeaveTypeId, type.Name, type.Color);
+	public static AttendanceLeaveTypeModel CreateFromModel(LeaveType type) => new(type.LeaveTypeId, type.Name, type.Color);
 }
 
 public record AttendanceDetailsItemModel(int UserId, string User, DateOnly Day, DateOnly Group, string Status, AttendanceLeaveTypeModel? LeaveType)
 {
 	public static AttendanceDetailsItemModel CreateFromModel(AttendanceDetailsItem item) =>
-		new(item.UserId, item.User, item.Day, item.Group, item.Status, item.LeaveType == null ? null : AttendanceLeaveTypeModel.CreteFromModel(item.LeaveType));
+		new(item.UserId, item.User, item.Day, item.Group, item.Status, item.LeaveType == null ? null : AttendanceLeaveTypeModel.CreateFromModel(item.LeaveType));
 }
 
 public record AttendanceLeaveTypeTotalWorkDaysModel(AttendanceLeaveTypeModel Type, int TotalWorkDays);

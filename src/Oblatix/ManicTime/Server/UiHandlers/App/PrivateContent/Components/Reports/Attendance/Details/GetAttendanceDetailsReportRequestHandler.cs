@@ -51,7 +51,7 @@ public class GetAttendanceDetailsReportRequestHandler : IRequestHandler<
 
 		var legend = new AttendanceLegendModel(
 			detailsData.Legend.Types?.Select(x => new AttendanceLeaveTypeTotalWorkDaysModel(
-				AttendanceLeaveTypeModel.CreteFromModel(x.Type),
+				AttendanceLeaveTypeModel.CreateFromModel(x.Type),
 				x.TotalWorkDays)).ToArray(),
 			detailsData.Legend.ActiveDaysCount,
 			detailsData.Legend.AbsentDaysCount,
