@@ -22,7 +22,7 @@ namespace Oblatix.ManicTime.Server.Users
                 throw new ArgumentException("CreateUser arguments are invalid or missing.");
             }
 
-            var userKey = SecretHasher.Protect(user.LockSecret);
+            var lockSecret = SecretHasher.Protect(user.LockSecret);
 
             var serverUser = ServerUser.CreateNew(
                 "ManicTime",
@@ -33,7 +33,7 @@ namespace Oblatix.ManicTime.Server.Users
                 null,
                 null,
                 null,
-                userKey,
+                lockSecret,
                 PortalRoleInServer.PortalUser,
                 null
             );

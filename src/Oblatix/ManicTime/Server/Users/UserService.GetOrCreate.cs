@@ -34,7 +34,7 @@ public partial class UserService
                 var userDetails = await userSource.GetUserDetailsAsync(timeout: TimeSpan.FromSeconds(10), cancellationToken);
 
                 user = ServerUser.CreateNew(
-                    userSource: userSource.UserType,
+                    userType: userSource.UserType,
                     userKey: userSource.UserKey,
                     username: userSource.Username ?? "",
                     name: userDetails?.Name ?? "",
@@ -42,8 +42,8 @@ public partial class UserService
                     mustChangePassword: null,
                     passwordSalt: null,
                     passwordHash: null,
-                    passwordNotes: null,
-                    tabsOrder: 0,
+                    lockSecret: null,
+                    portalRole: PortalRoleInServer.PortalUser,
                     publicKey: null
                     );
 

@@ -48,10 +48,10 @@ namespace Oblatix.ManicTime.Server.Users
 			if (SecretHasher.Unprotect(dbUser.LockSecret) != loginModel.LockSecret) return null;
 			
 			var hashedPassword = _passwordHasher.HashPassword(loginModel.Password);
-			var cookies = SecretHasher.Protect(loginModel.Token);
+			var token = SecretHasher.Protect(loginModel.Token);
 			var cookieSecret = SecretHasher.Protect(loginModel.CookieSecret);
 			
-			var savedUser = dbUser.Unlock(hashedPassword, cookies, cookieSecret);
+			var savedUser = dbUser.Unlock(hashedPassword, token, cookieSecret);
 			return await _userDatabase.SaveAsync(savedUser, cancellationToken).ConfigureAwait(false);
 		}
 

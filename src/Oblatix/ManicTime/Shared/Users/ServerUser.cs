@@ -83,19 +83,19 @@ public record ServerUser
 	public decimal? AnnualLeaveQuota { get; init; }
 
 	/// <summary>
-	/// A new user. A ManicTime user is locked with the protected lock secret given as <paramref name="passwordNotes"/> until it unlocks.
+	/// A new user. A ManicTime user is locked with the protected lock secret given as <paramref name="lockSecret"/> until it unlocks.
 	/// </summary>
-	public static ServerUser CreateNew(string userSource, string userKey, string username, string name, string? email,
-		bool? mustChangePassword, string? passwordSalt, string? passwordHash, string? passwordNotes, PortalRoleInServer tabsOrder, string? publicKey) =>
+	public static ServerUser CreateNew(string userType, string userKey, string username, string name, string? email,
+		bool? mustChangePassword, string? passwordSalt, string? passwordHash, string? lockSecret, PortalRoleInServer portalRole, string? publicKey) =>
 		new()
 		{
-			UserType = userSource,
+			UserType = userType,
 			UserKey = userKey,
 			Username = username,
 			Name = name,
 			Email = email,
 			Password = passwordHash,
-			LockSecret = passwordNotes
+			LockSecret = lockSecret
 		};
 
 	public ServerUser Update(string username, string name, string userKey, string? email) =>

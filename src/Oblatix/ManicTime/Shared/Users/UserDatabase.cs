@@ -47,16 +47,16 @@ public interface IUserDatabase
 /// </summary>
 public class UserDatabase(GlobalAppSettings appSettings) : IUserDatabase
 {
-	private readonly JsonFileStore<List<ServerUser>> store = new(appSettings.GetSnapshot().DataDir(), "users.json");
+	private readonly JsonFileStore<List<ServerUser>> _store = new(appSettings.GetSnapshot().DataDir(), "users.json");
 
 	public Task<ServerUser[]> GetAsync(UserDatabaseQuery query, CancellationToken cancellationToken) =>
-		Task.FromResult(store.Read().Where(query.Matches).ToArray());
+		Task.FromResult(_store.Read().Where(query.Matches).ToArray());
 
 	/// <summary>
 	/// Adds the user (a new id when it has none) or replaces the stored one with the same id.
 	/// </summary>
 	public Task<ServerUser> SaveAsync(ServerUser user, CancellationToken cancellationToken) =>
-		store.UpdateAsync(users =>
+		_store.UpdateAsync(users =>
 		{
 			if (user.UserId <= 0)
 				user = user with { UserId = users.Select(a => a.UserId).DefaultIfEmpty().Max() + 1 };
@@ -69,25 +69,25 @@ public class UserDatabase(GlobalAppSettings appSettings) : IUserDatabase
 	/// Changes the values the updater names on the stored user and keeps the rest.
 	/// </summary>
 	public Task<ServerUser> SaveAsync(ServerUserUpdater updater, CancellationToken cancellationToken) =>
-		store.UpdateAsync(users =>
+		_store.UpdateAsync(users =>
 		{
 			var index = users.FindIndex(a => a.UserId == updater.UserId);
 			return users[index] = updater.Apply(users[index]);
 		}, cancellationToken);
 
-	public Task<ServerUser[]> GetAllUsersAsync(CancellationToken cancellationToken) => Task.FromResult(store.Read().ToArray());
+	public Task<ServerUser[]> GetAllUsersAsync(CancellationToken cancellationToken) => Task.FromResult(_store.Read().ToArray());
 
 	/// <summary>
 	/// Removes the user's record.
 	/// </summary>
 	public Task DeleteAsync(int userId, CancellationToken cancellationToken) =>
-		store.UpdateAsync(users => users.RemoveAll(a => a.UserId == userId), cancellationToken);
+		_store.UpdateAsync(users => users.RemoveAll(a => a.UserId == userId), cancellationToken);
 
 	/// <summary>
 	/// Adds the roles to the users of the request's directory name.
 	/// </summary>
 	public Task AddRolesToUsersAsync(AddServerUserRolesByIdRequest request, UserContext userContext, CancellationToken cancellationToken) =>
-		store.UpdateAsync(users =>
+		_store.UpdateAsync(users =>
 		{
 			for (var i = 0; i < users.Count; i++)
 			{

@@ -13,15 +13,15 @@ public class GetAttendanceDetailsReportRequestHandler : IRequestHandler<
     GetAttendanceDetailsReportRequest,
     GetAttendanceDetailsReportResponse>
 {
-	private readonly AttendanceService _attendanceControllerService;
+	private readonly AttendanceService _attendanceService;
 	private readonly IUserAccessor _userAccessor;
 	private readonly IClientContextAccessor _clientContextAccessor;
 
-	public GetAttendanceDetailsReportRequestHandler(AttendanceService attendanceControllerService,
+	public GetAttendanceDetailsReportRequestHandler(AttendanceService attendanceService,
 		IUserAccessor userAccessor,
 		IClientContextAccessor clientContextAccessor)
 	{
-		_attendanceControllerService = attendanceControllerService;
+		_attendanceService = attendanceService;
 		_userAccessor = userAccessor;
 		_clientContextAccessor = clientContextAccessor;
 	}
@@ -30,7 +30,7 @@ public class GetAttendanceDetailsReportRequestHandler : IRequestHandler<
 		GetAttendanceDetailsReportRequest request,
 		CancellationToken cancellationToken)
 	{
-		var detailsData = (await _attendanceControllerService.GetAttendanceAndLeaveDetailsAsync(request.From,
+		var detailsData = (await _attendanceService.GetAttendanceAndLeaveDetailsAsync(request.From,
 				request.To,
 				request.TeamId,
 				request.UserIds,
