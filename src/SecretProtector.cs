@@ -30,9 +30,7 @@ internal static class SecretProtector
 		{
 			element.Save(cs);
 			cs.FlushFinalBlock();
-			var result = ms.ToArray();
-			ms.Position = 0;
-			return result;
+			return ms.ToArray();
 		}
 	}
 

@@ -70,8 +70,8 @@ public static class LegacyEntityValueFactory
         {
                 LegacyEntityTextDataHelper.GetValuesFromTextData(activity.TextData),
                 new[] { new KeyValuePair<string, object>("name", setName ? activity.DisplayName : null) },
-                new[] { new KeyValuePair<string, object>("groupId", activity.GroupId == null ? (int?)null : groups[activity.GroupId].EntityId) },
-                new[] { new KeyValuePair<string, object>("groupListId", activity.GroupListId == null ? (int?)null : groupLists[activity.GroupListId].EntityId) },
+                new[] { new KeyValuePair<string, object>("groupId", activity.GroupId == null ? null : groups[activity.GroupId].EntityId) },
+                new[] { new KeyValuePair<string, object>("groupListId", activity.GroupListId == null ? null : groupLists[activity.GroupListId].EntityId) },
                 new[] { new KeyValuePair<string, object>("isActive", activity.IsActive) },
                 new[] { interval.CreateFieldValue() }
             }

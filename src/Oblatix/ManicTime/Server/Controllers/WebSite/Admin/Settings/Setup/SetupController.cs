@@ -136,7 +136,7 @@ namespace Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.Setup
 
             try
             {
-                using var adRoot = new System.DirectoryServices.AccountManagement.PrincipalContext(type, sDomain);
+                using var adRoot = new PrincipalContext(type, sDomain);
                 return adRoot.ValidateCredentials(sUsername, sPassword);
             }
             catch (Exception ex)

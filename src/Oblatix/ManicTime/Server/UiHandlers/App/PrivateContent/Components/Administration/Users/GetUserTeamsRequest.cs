@@ -6,7 +6,7 @@ namespace Oblatix.ManicTime.Server.UiHandlers.App.PrivateContent.Components.Admi
 	/// <summary>
 	/// Gets the teams of the given user.
 	/// </summary>
-	[Oblatix.ManicTime.Shared.Ui.UiRequest(Oblatix.ManicTime.Shared.Ui.UiRequestAccess.EditWorktimeSettings)]
+	[UiRequest(UiRequestAccess.EditWorktimeSettings)]
 	public record GetUserTeamsRequest(int UserId)
 		: IRequest<GetUserTeamsResponse>;
 }
